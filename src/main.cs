@@ -134,8 +134,8 @@ namespace s2maFromCache
         {
             s2ma ms2ma = new s2ma();
 
-            Console.WriteLine("\nWriting cache to " + Environment.CurrentDirectory + "\\Maps\\\nWorking...\n\n");
-            ms2ma.copyAndRenameS2ma(Environment.CurrentDirectory + "\\Maps\\");
+            Console.WriteLine("\nWriting cache to " + ms2ma.getCurrentMapDir() + "\nWorking...\n\n");
+            ms2ma.copyAndRenameS2ma(ms2ma.getCurrentMapDir());
             Console.WriteLine("Files successfully copied!\n");            
         }
     }

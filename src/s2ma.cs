@@ -187,13 +187,14 @@ namespace s2maFromCache
         public string getCachePath()
         {
             string cache = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            cache += "\\Blizzard Entertainment\\Battle.net";
+            cache = Path.Combine(cache, "Blizzard Entertainment", "Battle.net");
             return cache;
         }
 
         public string[] getS2maPaths()
         {
             string[] dirs = Directory.GetFiles(getCachePath(), "*.s2ma", SearchOption.AllDirectories);
+            Array.Sort(dirs, StringComparer.Ordinal);
             return dirs;
         }
 
@@ -205,7 +206,7 @@ namespace s2maFromCache
 
         public string getCurrentMapDir()
         {
-            return Environment.CurrentDirectory + "\\Maps\\";
+            return Path.Combine(Environment.CurrentDirectory, "Maps") + Path.DirectorySeparatorChar;
         }
     }
 }
