@@ -32,7 +32,7 @@ namespace s2maFromCache
             {
                 if (item.Mapname.Length != 0)
                 {
-                    File.Copy(item.Path, getCurrentMapDir() + toFileName(item.Mapname) + " " + item.CreationDate.ToString().Replace(":", ".") + ".sc2map", true);
+                    File.Copy(item.Path, getCurrentMapDir() + toFileName(item.Mapname + " " + item.CreationDate.ToString().Replace(":", ".")) + ".sc2map", true);
                     copyCount++;
                 }
                 else

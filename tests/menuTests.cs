@@ -86,5 +86,28 @@ namespace s2maFromCache
             Assert.Matches(shortLocation(older) + "\n\n" + shortLocation(notArchive) + "\n\n" + shortLocation(newer) + "\n", runs[1]);
             Assert.Contains(older + "\n\n" + notArchive + "\n\n" + newer + "\n", runs[2]);
         }
+
+        [Fact]
+        public void menu2CopiesNamedMapsToMapsUnderTheCurrentFolder()
+        {
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            try
+            {
+                string output = run("2\n9\n", folder);
+
+                Assert.Contains("1 was empty, 2 were copied", output);
+                string[] copies = Directory.GetFiles(Path.Combine(folder, "Maps"), "*.sc2map");
+                Assert.Equal(2, copies.Length);
+                foreach (string map in new[] { older, newer })
+                {
+                    string name = new s2ma().getName(map) + " " + File.GetCreationTime(map).ToString().Replace(":", ".").Replace("/", " ") + ".sc2map";
+                    Assert.Equal(File.ReadAllBytes(map), File.ReadAllBytes(Path.Combine(folder, "Maps", name)));
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
