@@ -39,9 +39,9 @@ namespace s2maFromCache
 
         public void Dispose()
         {
-            foreach (string folder in new[] { "12", "ab", "56" })
+            foreach (string path in new[] { older, newer, notArchive })
             {
-                Directory.Delete(Path.Combine(cache, folder), true);
+                File.Delete(path);
             }
         }
 
