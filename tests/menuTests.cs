@@ -87,6 +87,12 @@ namespace s2maFromCache
             Assert.Contains(older + "\n\n" + notArchive + "\n\n" + newer + "\n", runs[2]);
         }
 
+        static void assertCopied(string map, string mapName, string folder)
+        {
+            string name = mapName + " " + File.GetCreationTime(map).ToString().Replace(":", ".").Replace("/", " ") + ".sc2map";
+            Assert.Equal(File.ReadAllBytes(map), File.ReadAllBytes(Path.Combine(folder, "Maps", name)));
+        }
+
         [Fact]
         public void menu2CopiesNamedMapsToMapsUnderTheCurrentFolder()
         {
@@ -98,11 +104,8 @@ namespace s2maFromCache
                 Assert.Contains("1 was empty, 2 were copied", output);
                 string[] copies = Directory.GetFiles(Path.Combine(folder, "Maps"), "*.sc2map");
                 Assert.Equal(2, copies.Length);
-                foreach (string map in new[] { older, newer })
-                {
-                    string name = new s2ma().getName(map) + " " + File.GetCreationTime(map).ToString().Replace(":", ".").Replace("/", " ") + ".sc2map";
-                    Assert.Equal(File.ReadAllBytes(map), File.ReadAllBytes(Path.Combine(folder, "Maps", name)));
-                }
+                assertCopied(older, "Lost Temple", folder);
+                assertCopied(newer, "Metalopolis", folder);
             }
             finally
             {
