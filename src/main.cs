@@ -27,7 +27,8 @@ namespace s2maFromCache
             {                
                 printMainMenu();
                 Console.Write(">: ");
-                char input = Convert.ToChar(Console.ReadLine());
+                string line = Console.ReadLine();
+                char input = line.Length == 1 ? line[0] : ' ';
                 switch (input)
                 {
                     case '1':
@@ -63,7 +64,8 @@ namespace s2maFromCache
             Console.WriteLine("2. Sort by creation date desc.");
             Console.Write(">: ");
             ArrayList names;
-            switch (Convert.ToChar(Console.ReadLine()))
+            string line = Console.ReadLine();
+            switch (line.Length == 1 ? line[0] : ' ')
             {
                 case '1':
                     foreach (s2maItem item in ms2ma.getNamesFromCache())
@@ -105,7 +107,8 @@ namespace s2maFromCache
                 Console.WriteLine("\n1. Print formatted location.");
                 Console.WriteLine("2. Print raw location.");
                 Console.Write(">: ");
-                switch (Convert.ToChar(Console.ReadLine()))
+                string line = Console.ReadLine();
+                switch (line.Length == 1 ? line[0] : ' ')
                 {
                     case '1':
                         for (int i = 0; i < query.Count(); i++)

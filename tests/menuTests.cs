@@ -70,7 +70,7 @@ namespace s2maFromCache
         [Fact]
         public void menu1ListsNamedMapsByFolderThenNewestFirst()
         {
-            string[] runs = run("1\n1\n1\n2\n1\n3\n9\n", Path.GetTempPath()).Split("1. Sort by foldernames");
+            string[] runs = run("\n1\n1\n1\n2\n1\n12\n9\n", Path.GetTempPath()).Split("1. Sort by foldernames");
 
             Assert.Matches("Lost Temple -- Created: .*\n in " + shortLocation(older) + "\n\nMetalopolis -- Created: .*\n in " + shortLocation(newer), runs[1]);
             Assert.Matches("Metalopolis -- Created: .*\n in " + shortLocation(newer) + "\n\nLost Temple -- Created: ", runs[2]);
@@ -81,10 +81,11 @@ namespace s2maFromCache
         [Fact]
         public void menu3PrintsShortThenRawLocationsInFolderOrder()
         {
-            string[] runs = run("3\n1\n3\n2\n9\n", Path.GetTempPath()).Split("1. Print formatted location.");
+            string[] runs = run("3\n1\n3\n2\n3\n\n9\n", Path.GetTempPath()).Split("1. Print formatted location.");
 
             Assert.Matches(shortLocation(older) + "\n\n" + shortLocation(notArchive) + "\n\n" + shortLocation(newer) + "\n", runs[1]);
             Assert.Contains(older + "\n\n" + notArchive + "\n\n" + newer + "\n", runs[2]);
+            Assert.Contains("Not a valid selection.", runs[3]);
         }
 
         static void assertCopied(string map, string mapName, string folder)
