@@ -21,9 +21,7 @@ namespace s2maFromCache
 
             int emptyCount = 0, copyCount = 0;
 
-            ArrayList items = new ArrayList();
-
-            items = getS2maItems();
+            ArrayList items = getS2maItems();
             getS2maItems(getCurrentMapDir());
 
             Console.WriteLine(items.Count + " .s2ma files found in " + getCachePath() + "* \n Processing files..\n");
@@ -69,7 +67,6 @@ namespace s2maFromCache
             string[] locations;
             ArrayList itemList = new ArrayList();            
             locations = getS2maPaths();            
-            itemList = new ArrayList();
             count = getCount(locations);
             for (int i = 0; i < count; i++)
             {
