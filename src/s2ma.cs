@@ -161,9 +161,9 @@ namespace s2maFromCache
                     {
                         string str;
 
-                        byte[] bytearray0 = fileStream.Read(300);
+                        byte[] bytearray = fileStream.Read(300);
                         UTF8Encoding utf8 = new UTF8Encoding();
-                        str = utf8.GetString(bytearray0);
+                        str = utf8.GetString(bytearray);
                         char[] Remove = Char.ConvertFromUtf32(47).ToCharArray();
 
                         str = str.Remove(0, str.IndexOf("me:") + 6);
