@@ -27,8 +27,7 @@ namespace s2maFromCache
             {                
                 printMainMenu();
                 Console.Write(">: ");
-                string line = Console.ReadLine();
-                char input = line.Length == 1 ? line[0] : ' ';
+                char input = readChoice();
                 switch (input)
                 {
                     case '1':
@@ -48,6 +47,13 @@ namespace s2maFromCache
             Console.ReadLine();
         }
 
+        // A choice is one character; any other line is a choice that isn't offered.
+        private static char readChoice()
+        {
+            string line = Console.ReadLine();
+            return line.Length == 1 ? line[0] : ' ';
+        }
+
         private static void printMainMenu()
         {            
             Console.WriteLine("1. Print mapnames and locations from local cachefiles.");            
@@ -64,8 +70,7 @@ namespace s2maFromCache
             Console.WriteLine("2. Sort by creation date desc.");
             Console.Write(">: ");
             ArrayList names;
-            string line = Console.ReadLine();
-            switch (line.Length == 1 ? line[0] : ' ')
+            switch (readChoice())
             {
                 case '1':
                     foreach (s2maItem item in ms2ma.getNamesFromCache())
@@ -107,8 +112,7 @@ namespace s2maFromCache
                 Console.WriteLine("\n1. Print formatted location.");
                 Console.WriteLine("2. Print raw location.");
                 Console.Write(">: ");
-                string line = Console.ReadLine();
-                switch (line.Length == 1 ? line[0] : ' ')
+                switch (readChoice())
                 {
                     case '1':
                         for (int i = 0; i < query.Count(); i++)
